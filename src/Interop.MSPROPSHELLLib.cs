@@ -152,6 +152,15 @@ namespace MSPROPSHELLLib
 		_IMSPropShellEvents_OnPageChangedEventHandler handler);
 	}
 	/// <summary>
+	/// Coclass interface of MSPropShellClass, so that a caller writes new MSPropShell().
+	/// </summary>
+	[ComImport]
+	[Guid("119338AA-F278-47CC-9F88-500E86510B66")]
+	[CoClass(typeof(MSPropShellClass))]
+	public interface MSPropShell : IMSPropShell, _IMSPropShellEvents_Event
+	{
+	}
+	/// <summary>
 	/// Dual interface with the same DispIds as the class, so it can be called through IDispatch or
 	/// its vtable.
 	/// </summary>
