@@ -501,6 +501,7 @@ namespace MSPROPSHELLLib
 	/// ComVisible(false) keeps it out of COM.
 	/// </summary>
 	[ComVisible(false)]
+	[ComEventInterface(typeof(_IMSPropShellEvents), typeof(_IMSPropShellEvents_EventProvider))]
 	public interface _IMSPropShellEvents_Event
 	{
 		void add_OnPageChanging([In]
