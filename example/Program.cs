@@ -47,11 +47,7 @@ namespace PropShellExample
 			shell.Apply();
 			shell.Refresh();
 
-			// What the .NET Framework runtime does for a COM object's events, and Mono does not.
-			ComEventInterfaceAttribute eventInterface = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(
-			typeof(_IMSPropShellEvents_Event), typeof(ComEventInterfaceAttribute));
-			_IMSPropShellEvents_Event events =
-			(_IMSPropShellEvents_Event)Activator.CreateInstance(eventInterface.EventProvider, shell);
+			_IMSPropShellEvents_Event events = PropShellServer.CreateEventProvider(shell);
 			_IMSPropShellEvents_OnPageChangingEventHandler changing = (int index, ref bool allow) =>
 			{
 				allow = index != LockedPage;

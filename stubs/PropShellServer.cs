@@ -53,6 +53,17 @@ namespace MSPROPSHELLLib.Stubs
 			out cookie));
 			s_Registered = true;
 		}
+
+		/// <summary>
+		/// What the .NET Framework runtime does for a COM object's events and Mono does not: creates
+		/// the provider that [ComEventInterface] names, with the shell as its container.
+		/// </summary>
+		public static _IMSPropShellEvents_Event CreateEventProvider(MSPropShell shell)
+		{
+			ComEventInterfaceAttribute eventInterface = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(
+			typeof(_IMSPropShellEvents_Event), typeof(ComEventInterfaceAttribute));
+			return (_IMSPropShellEvents_Event)Activator.CreateInstance(eventInterface.EventProvider, shell);
+		}
 	}
 	[ClassInterface(ClassInterfaceType.None)]
 	public class ClassFactory : IClassFactory

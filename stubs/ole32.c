@@ -44,8 +44,9 @@ static uint32_t Release(Unknown *unknown)
 }
 
 /* Registered class factories, as IClassFactory pointers, newest first. */
-typedef struct Factory { GUID clsid; Unknown *factory; uint32_t cookie; struct Factory *next; } Factory;
+typedef struct Factory { GUID clsid; Unknown *factory; struct Factory *next; } Factory;
 static Factory *factories;
+static uint32_t lastFactoryCookie;
 
 HRESULT CoRegisterClassObject(const GUID *clsid, Unknown *unknown, uint32_t context, uint32_t flags,
 	uint32_t *cookie)
@@ -58,7 +59,7 @@ HRESULT CoRegisterClassObject(const GUID *clsid, Unknown *unknown, uint32_t cont
 		return hr;
 	}
 	entry->clsid = *clsid;
-	entry->cookie = *cookie = (factories ? factories->cookie : 0) + 1;
+	*cookie = ++lastFactoryCookie;
 	entry->next = factories;
 	factories = entry;
 	return S_OK;

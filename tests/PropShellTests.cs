@@ -23,9 +23,7 @@ namespace MSPROPSHELLLib.Tests
 			PropShellServer.Register();
 			m_Shell = new MSPropShell();
 			m_Component = PropShellComponent.Last;
-			ComEventInterfaceAttribute eventInterface = (ComEventInterfaceAttribute)Attribute.GetCustomAttribute(
-			typeof(_IMSPropShellEvents_Event), typeof(ComEventInterfaceAttribute));
-			m_Events = (_IMSPropShellEvents_Event)Activator.CreateInstance(eventInterface.EventProvider, m_Shell);
+			m_Events = PropShellServer.CreateEventProvider(m_Shell);
 		}
 
 		/// <summary>
