@@ -317,13 +317,9 @@ namespace MSPROPSHELLLib
 		/// </summary>
 		private void Init()
 		{
-			System.Runtime.InteropServices.ComTypes.IConnectionPoint connectionPoint = null;
 			// FindConnectionPoint takes the interface id by ref, so it is held in a local.
-			System.Guid eventsGuid = new System.Guid(new byte[] { 0xea, 0xd1, 0x8a, 0xdf, 0xaa, 0xfc, 85,
-			0x44, 0x87, 0x72, 180, 0xf5, 0x39, 0x48, 0x8e, 0xe3 });
-			m_ConnectionPointContainer.FindConnectionPoint(ref eventsGuid, out connectionPoint);
-			m_ConnectionPoint =
-			(System.Runtime.InteropServices.ComTypes.IConnectionPoint)connectionPoint;
+			System.Guid eventsGuid = typeof(_IMSPropShellEvents).GUID;
+			m_ConnectionPointContainer.FindConnectionPoint(ref eventsGuid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new System.Collections.ArrayList();
 		}
 
