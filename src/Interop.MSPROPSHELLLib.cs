@@ -335,11 +335,9 @@ namespace MSPROPSHELLLib
 					Init();
 				_IMSPropShellEvents_SinkHelper sinkHelper = new
 				_IMSPropShellEvents_SinkHelper();
-				int cookie = 0;
 				// The sink is advised before its delegate is assigned, so a callback arriving in
 				// between hits the null check and does nothing.
-				m_ConnectionPoint.Advise(sinkHelper, out cookie);
-				sinkHelper.m_dwCookie = cookie;
+				m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
 				sinkHelper.m_OnPageChangingDelegate = handler;
 				// Kept so removal can find the helper by its delegate and unadvise it with the
 				// stored cookie.
@@ -382,8 +380,8 @@ namespace MSPROPSHELLLib
 									break;
 								System.Runtime.InteropServices.Marshal.
 								ReleaseComObject(m_ConnectionPoint);
-								m_ConnectionPoint = (null);
-								m_aEventSinkHelpers = (null);
+								m_ConnectionPoint = null;
+								m_aEventSinkHelpers = null;
 								break;
 							}
 							// With no match the scan stops at count and nothing is changed.
@@ -414,9 +412,7 @@ namespace MSPROPSHELLLib
 					Init();
 				_IMSPropShellEvents_SinkHelper sinkHelper = new
 				_IMSPropShellEvents_SinkHelper();
-				int cookie = 0;
-				m_ConnectionPoint.Advise(sinkHelper, out cookie);
-				sinkHelper.m_dwCookie = cookie;
+				m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
 				sinkHelper.m_OnPageChangedDelegate = handler;
 				m_aEventSinkHelpers.Add(sinkHelper);
 			}
@@ -455,8 +451,8 @@ namespace MSPROPSHELLLib
 									break;
 								System.Runtime.InteropServices.Marshal.
 								ReleaseComObject(m_ConnectionPoint);
-								m_ConnectionPoint = (null);
-								m_aEventSinkHelpers = (null);
+								m_ConnectionPoint = null;
+								m_aEventSinkHelpers = null;
 								break;
 							}
 							index++;

@@ -23,8 +23,8 @@ namespace MSPROPSHELLLib
 				foreach (_IMSPropShellEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
 					m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
-				m_ConnectionPoint = (null);
-				m_aEventSinkHelpers = (null);
+				m_ConnectionPoint = null;
+				m_aEventSinkHelpers = null;
 			}
 			finally
 			{
