@@ -1,6 +1,6 @@
 /*
- * Second part of the connection-point event provider: the teardown that Dispose and the finalizer
- * run, unadvising every sink helper still held and releasing the connection point.
+ * The connection-point event provider's teardown, which Dispose and the finalizer run,
+ * unadvising every sink helper still held and releasing the connection point.
  */
 using System;
 using System.Runtime.InteropServices;
