@@ -12,7 +12,7 @@ typedef int32_t HRESULT;
 typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 typedef struct { void **vtbl; } Unknown;
 typedef HRESULT (*QueryInterfaceFn)(Unknown *, const GUID *, void **);
-typedef uint32_t (*ReleaseFn)(Unknown *);
+typedef uint32_t (*RefCountFn)(Unknown *);
 typedef HRESULT (*CreateInstanceFn)(Unknown *, Unknown *, const GUID *, void **);
 typedef HRESULT (*PageChangingFn)(Unknown *, int32_t, int16_t *);
 typedef HRESULT (*PageChangedFn)(Unknown *, int32_t);
@@ -35,12 +35,12 @@ static HRESULT QueryInterface(Unknown *unknown, const GUID *iid, void **result)
 
 static uint32_t AddRef(Unknown *unknown)
 {
-	return ((ReleaseFn)unknown->vtbl[1])(unknown);
+	return ((RefCountFn)unknown->vtbl[1])(unknown);
 }
 
 static uint32_t Release(Unknown *unknown)
 {
-	return ((ReleaseFn)unknown->vtbl[2])(unknown);
+	return ((RefCountFn)unknown->vtbl[2])(unknown);
 }
 
 /* Registered class factories, as IClassFactory pointers, newest first. */
